@@ -1,0 +1,3 @@
+using System.Reflection;
+
+[assembly: AssemblyVersion("418.46.1.0")]
