@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using com.tellenix_systemes.alsavel.codegen.Infra.Interfaces;
 using VisualStudioStandIn;
 using WelvaVia;
@@ -16,6 +19,22 @@ public class AddinCodeDesignerTests
 		{
 			return null;
 		}
+	}
+
+	// Waits for the line that the dialog simulator stand-in logs for the DSGen file, a few seconds at most
+	private static string SimulatorLogLine(string iDSGenFile)
+	{
+		for (int i = 0; i < 50; i++)
+		{
+			string line = File.Exists("AlsaVelDialogSimulator.log") ? File.ReadLines("AlsaVelDialogSimulator.log")
+				.FirstOrDefault(l => l.StartsWith("[" + iDSGenFile + "]")) : null;
+			if (null != line)
+			{
+				return line;
+			}
+			Thread.Sleep(100);
+		}
+		return null;
 	}
 
 	[Fact]
@@ -52,5 +71,26 @@ public class AddinCodeDesignerTests
 		Assert.Equal(ExecutionStatus.Failed, _addin.RequestLicense(new NoServices(), out license));
 		Assert.Equal(ExecutionStatus.Failed, _addin.RequestLicense(
 			new VisualStudio(null, new CodeDesignerAddIn("CodeDesigner90.Connect")), out license));
+	}
+
+	[Fact]
+	public void SimulateOnClientStartsDialogSimulator()
+	{
+		VSDIDDSimulationConfig config = new VSDIDDSimulationConfig();
+		config.Concatenation = "conc";
+		config.LightSimulation = true;
+		config.MsgcatalogPath = "msg";
+		string dsGen = Guid.NewGuid() + ".DSGen";
+		Assert.Equal(ExecutionStatus.Succeeded, _addin.Simulate(_visualStudio9, dsGen, config));
+		Assert.Equal("[" + dsGen + "] [-I] [conc] [-l] DIALOGLOOK=P2 CNEXTOUTPUT=console CATMsgCatalogPath=msg CATNlsTest=",
+			SimulatorLogLine(dsGen));
+
+		// a path with a space is one argument; virtual NLS takes no catalog path from the config
+		config.LightSimulation = false;
+		config.UseVirtualNLS = true;
+		dsGen = "my " + dsGen;
+		Assert.Equal(ExecutionStatus.Succeeded, _addin.Simulate(_visualStudio9, dsGen, config));
+		Assert.Equal("[" + dsGen + "] [-I] [conc] DIALOGLOOK=P2 CNEXTOUTPUT=console CATMsgCatalogPath= CATNlsTest=1",
+			SimulatorLogLine(dsGen));
 	}
 }

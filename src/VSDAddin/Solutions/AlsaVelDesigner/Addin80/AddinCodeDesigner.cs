@@ -321,14 +321,14 @@ namespace WelvaVia
 				Assembly assembly  = Assembly.GetExecutingAssembly();
 				if(null != assembly)
 				{
-					string location  = assembly.Location.Remove(assembly.Location.LastIndexOf("\\"));
+					string location  = assembly.Location.Remove(assembly.Location.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
 					if(location.EndsWith("clr"))
 					{
 						string newDirectory = location.Remove(location.LastIndexOf("clr")) + "bin";
 						// PATH is modified for dialog simulation if not already done
 						if(!actualPath.StartsWith(newDirectory))
 						{
-							string updatedPath = newDirectory + ";" + actualPath;
+							string updatedPath = newDirectory + System.IO.Path.PathSeparator + actualPath;
 							Environment.SetEnvironmentVariable ("PATH", updatedPath);
 						}
 					}
@@ -337,7 +337,7 @@ namespace WelvaVia
 					actualPath = Environment.GetEnvironmentVariable ("PATH");
 					if(!actualPath.StartsWith(location))
 					{
-						string updatedPath = location + ";" + actualPath;
+						string updatedPath = location + System.IO.Path.PathSeparator + actualPath;
 						Environment.SetEnvironmentVariable ("PATH", updatedPath);
 					}
 				}
