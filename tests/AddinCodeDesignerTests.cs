@@ -81,8 +81,10 @@ public class AddinCodeDesignerTests
 		config.LightSimulation = true;
 		config.MsgcatalogPath = "msg";
 		string dsGen = Guid.NewGuid() + ".DSGen";
+		// the simulator gets the PATH that the add-in sets, with the add-in's folder first
+		string path = " PATH=" + Path.GetDirectoryName(typeof(AddinCodeDesigner).Assembly.Location);
 		Assert.Equal(ExecutionStatus.Succeeded, _addin.Simulate(_visualStudio9, dsGen, config));
-		Assert.Equal("[" + dsGen + "] [-I] [conc] [-l] DIALOGLOOK=P2 CNEXTOUTPUT=console CATMsgCatalogPath=msg CATNlsTest=",
+		Assert.Equal("[" + dsGen + "] [-I] [conc] [-l] DIALOGLOOK=P2 CNEXTOUTPUT=console CATMsgCatalogPath=msg CATNlsTest=" + path,
 			SimulatorLogLine(dsGen));
 
 		// a path with a space is one argument; virtual NLS takes no catalog path from the config
@@ -90,7 +92,13 @@ public class AddinCodeDesignerTests
 		config.UseVirtualNLS = true;
 		dsGen = "my " + dsGen;
 		Assert.Equal(ExecutionStatus.Succeeded, _addin.Simulate(_visualStudio9, dsGen, config));
-		Assert.Equal("[" + dsGen + "] [-I] [conc] DIALOGLOOK=P2 CNEXTOUTPUT=console CATMsgCatalogPath= CATNlsTest=1",
+		Assert.Equal("[" + dsGen + "] [-I] [conc] DIALOGLOOK=P2 CNEXTOUTPUT=console CATMsgCatalogPath= CATNlsTest=1" + path,
 			SimulatorLogLine(dsGen));
+
+		// the simulator's console output, here a dialog file larger than a pipe holds, doesn't stop it
+		dsGen = Guid.NewGuid() + ".DSGen";
+		File.WriteAllLines(dsGen, Enumerable.Repeat("Dialog line of the simulated dialog", 5000));
+		Assert.Equal(ExecutionStatus.Succeeded, _addin.Simulate(_visualStudio9, dsGen, config));
+		Assert.NotNull(SimulatorLogLine(dsGen));
 	}
 }

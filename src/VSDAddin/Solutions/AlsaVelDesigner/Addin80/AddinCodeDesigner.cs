@@ -340,6 +340,8 @@ namespace WelvaVia
 						string updatedPath = location + System.IO.Path.PathSeparator + actualPath;
 						Environment.SetEnvironmentVariable ("PATH", updatedPath);
 					}
+					// the process environment was copied at first use: it gets the updated PATH too
+					myProcess.StartInfo.EnvironmentVariables["PATH"] = Environment.GetEnvironmentVariable ("PATH");
 				}
 
 				// starting the process
@@ -347,6 +349,8 @@ namespace WelvaVia
 				{
 					return ExecutionStatus.Failed;
 				}
+				// redirected output is read, else the simulator blocks once the pipe is full
+				myProcess.BeginOutputReadLine();
 			}
 			catch(Exception)
 			{
