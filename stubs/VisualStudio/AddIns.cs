@@ -1,5 +1,5 @@
 // Stand-ins for the add-ins that Visual Studio loads beside the VSD add-in, which can't
-// run here: each has its ProgID, its name and its command target, which answers Exec.
+// run here: each has its ProgID and its command target, which answers Exec.
 using System;
 using EnvDTE;
 
@@ -8,12 +8,10 @@ namespace VisualStudioStandIn
 	public abstract class LoadedAddIn
 	{
 		protected string _progId;
-		private string _name;
 
-		internal LoadedAddIn(string iProgId, string iName)
+		internal LoadedAddIn(string iProgId)
 		{
 			_progId = iProgId;
-			_name = iName;
 		}
 
 		// Answers a command: true when it is processed, with its output in ioOut
@@ -33,7 +31,6 @@ namespace VisualStudioStandIn
 			return Automation.Create<AddIn>((member, args) => member switch
 			{
 				"get_ProgID" => _progId,
-				"get_Name" => _name,
 				"get_Object" => cmdTarget,
 				_ => throw new NotSupportedException(member)
 			});
@@ -44,7 +41,7 @@ namespace VisualStudioStandIn
 	// which can't be had here, so it always refuses the licence.
 	public sealed class CodeDesignerAddIn : LoadedAddIn
 	{
-		public CodeDesignerAddIn(string iProgId) : base(iProgId, "Code Designer")
+		public CodeDesignerAddIn(string iProgId) : base(iProgId)
 		{
 		}
 
@@ -64,7 +61,7 @@ namespace VisualStudioStandIn
 	{
 		private string _version;
 
-		public MkmkAddIn(string iProgId, string iVersion) : base(iProgId, "Customization")
+		public MkmkAddIn(string iProgId, string iVersion) : base(iProgId)
 		{
 			_version = iVersion;
 		}

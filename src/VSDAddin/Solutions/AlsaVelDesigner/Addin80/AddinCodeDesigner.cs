@@ -609,7 +609,6 @@ namespace WelvaVia
 			EnvDTE.AddIn searchedAddIn = null;
 			foreach(EnvDTE.AddIn aAddIn in addIns)
 			{
-				string name = aAddIn.Name;
 				if( aAddIn.ProgID == iAddinProgId )
 				{
 					searchedAddIn = aAddIn;
